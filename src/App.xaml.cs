@@ -1,0 +1,46 @@
+using Mivinia.lib;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Controls;
+
+namespace Mivinia
+{
+    public partial class App : Application
+    {
+        /// <summary>
+        /// Picks the first page at launch: returns early when an account is stored, otherwise posts
+        /// once to the service and routes by the reply.
+        /// </summary>
+        public App()
+        {
+            InitializeComponent();
+
+            Application.Current.UserAppTheme = AppTheme.Light;
+
+            MainPage = new AppShell();
+
+            if (保存データ.Hasアカウント情報())
+            {
+                return;
+            }
+
+            var httpPost = new  PostRequest();
+            var post = httpPost.HttpPostWithPackage("https://service.example/asp/mivinia/QRcodeReader.htm");
+            
+            // Only the exact reply "failed" routes to the error page; any other reply continues.
+            if (post == "failed")
+            {
+                Shell.Current.GoToAsync(nameof(ErrorPage));
+                return;
+            }
+
+            // Terms consent decides between the QR start page and the terms page.
+            if (保存データ.利用規約同意済み)
+            {
+                Shell.Current.GoToAsync(nameof(BeforeQrStart));
+                return;
+            }
+
+            Shell.Current.GoToAsync(nameof(Policy));
+        }
+    }
+}

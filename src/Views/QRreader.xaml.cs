@@ -1,0 +1,95 @@
+using BarcodeScanning;
+using Mivinia.lib;
+using System.Linq;
+using Microsoft.Maui.Controls.Shapes;
+using Microsoft.Maui.Controls.Xaml;
+using Shape = Microsoft.Maui.Controls.Shapes.Shape;
+using Microsoft.Maui.Graphics.Platform;
+using Color = Microsoft.Maui.Graphics.Color;
+using System.Reflection.Metadata;
+using System.Text.RegularExpressions;
+using Microsoft.Maui.Controls.Internals;
+
+namespace Mivinia.Views;
+
+public partial class QRreader : ContentPage
+{
+    private readonly BarcodeDrawable _drawable = new();
+    public QRreader()
+    {
+        InitializeComponent();
+
+        var t = new ShellItemManager(this, "QRコード読み取り");
+        graphics.Drawable = _drawable;
+    }
+    protected override void OnDisappearing()
+    {
+        base.OnDisappearing();
+        // 他のページに移動するときにカメラを無効にする
+        cameraView.CameraEnabled = false;
+    }
+
+    private void CameraView_OnDetectionFinished(object sender, OnDetectionFinishedEventArg e)
+    {
+        // The set is replaced on every detection, and an empty result clears the outlines drawn
+        // for the previous frame.
+        _drawable.barcodeResults = e.BarcodeResults.ToHashSet();
+        graphics.Invalidate();
+
+        if (e.BarcodeResults.Length > 0)
+        {
+            // Only the first result is stored and passed on when several codes are in frame.
+            var text = e.BarcodeResults.First().DisplayValue;
+            URLの保存(text);
+            var navigationParameter = new Dictionary<string, object>()
+            {
+                { "qrData", text}
+            };
+            // This fires once per detection event that has a code, so a code held in view can
+            // trigger navigation again before the page disappears.
+            Shell.Current.GoToAsync(nameof(Standby), navigationParameter);
+        }
+    }
+
+
+    private void TorchButton_Clicked(object sender, EventArgs e)
+    {
+        cameraView.TorchOn = !cameraView.TorchOn;
+    }
+
+    private void URLの保存(string txt)
+    {
+        保存データ.URL = null;
+        // Only a text with an http… address inside SERVER tags followed by at least one more
+        // character matches; anything else leaves the URL null, so a stale address from an earlier
+        // scan never survives.
+        var matches = Regex.Match(txt, @"<SERVER>(http.+)</SERVER>.+");
+        if (matches.Success == true)
+        {
+            保存データ.URL = matches.Groups[1].Value;
+        }
+    }
+
+    private class BarcodeDrawable : IDrawable
+    {
+        public IReadOnlySet<BarcodeResult> barcodeResults;
+        public void Draw(ICanvas canvas, RectF dirtyRect)
+        {
+            if (barcodeResults != null && barcodeResults.Count > 0)
+            {
+                canvas.StrokeSize = 10f;
+                canvas.StrokeColor = Colors.White;
+
+                // Bounding boxes are in physical pixels; scaling by the inverse display scale maps
+                // them onto the view's device-independent units.
+                float scale = 1.0f / canvas.DisplayScale;
+                canvas.Scale(scale, scale);
+
+                foreach (var barcodeResult in barcodeResults)
+                {
+                    canvas.DrawRectangle(barcodeResult.PreviewBoundingBox);
+                }
+            }
+        }
+    }
+}
