@@ -1,4 +1,5 @@
 using Mivinia.lib;
+using Mivinia.Views;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 
@@ -24,7 +25,7 @@ namespace Mivinia
             }
 
             var httpPost = new  PostRequest();
-            var post = httpPost.HttpPostWithPackage("https://service.example/asp/mivinia/QRcodeReader.htm");
+            var post = httpPost.HttpPostWithPackage(定数.サービスURL("https://service.example/asp/mivinia/QRcodeReader.htm"));
             
             // Only the exact reply "failed" routes to the error page; any other reply continues.
             if (post == "failed")

@@ -1,6 +1,5 @@
 using Mivinia.lib;
 using Mivinia.Models;
-using Mivinia.ViewModels;
 using Mivinia.Views;
 using CommunityToolkit.Mvvm.Messaging;
 

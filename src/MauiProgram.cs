@@ -28,6 +28,7 @@ namespace Mivinia
 					// Every Shell in the app is drawn by this renderer instead of the default one.
 					handlers.AddHandler<Shell, CustomShellRenderer>();
 				});
+#if ANDROID
             // Runs for every toolbar, so all navigation bars lose their side insets, letting a
             // custom title view span the full width.
             ToolbarHandler.Mapper.AppendToMapping("CustomNavigationView",
@@ -38,6 +39,7 @@ namespace Mivinia
                     handler.PlatformView.SetContentInsetsAbsolute(0, 0);
                 }
             );
+#endif
             return builder.Build();
 		}
 	}

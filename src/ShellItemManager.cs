@@ -1,7 +1,6 @@
 using Mivinia.lib;
 using Mivinia.Models;
 using Mivinia.Views;
-using CommunityToolkit.Maui.Core.Extensions;
 using System.Text.Json;
 #if ANDROID
 using Mivinia.Platforms.Android.Handlers;

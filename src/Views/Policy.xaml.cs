@@ -13,7 +13,7 @@ public partial class Policy : ContentPage
     private void PolicyLoaded(object sender, EventArgs e)
     {
         PostRequest HttpReq = new PostRequest();
-        string html = HttpReq.HttpPostWithPackage("https://app-host.example/asp/mivinia/PolicyFirstPage.htm");
+        string html = HttpReq.HttpPostWithPackage(定数.サービスURL("https://app-host.example/asp/mivinia/PolicyFirstPage.htm"));
         PolicyWebView.Source = new HtmlWebViewSource() { Html = html };
 
         if (html.Contains("is個別利用規約:1"))
