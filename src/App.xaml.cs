@@ -30,18 +30,18 @@ namespace Mivinia
             // Only the exact reply "failed" routes to the error page; any other reply continues.
             if (post == "failed")
             {
-                Shell.Current.GoToAsync(nameof(ErrorPage));
+                ((Shell)MainPage).GoToAsync(nameof(ErrorPage));
                 return;
             }
 
             // Terms consent decides between the QR start page and the terms page.
             if (保存データ.利用規約同意済み)
             {
-                Shell.Current.GoToAsync(nameof(BeforeQrStart));
+                ((Shell)MainPage).GoToAsync(nameof(BeforeQrStart));
                 return;
             }
 
-            Shell.Current.GoToAsync(nameof(Policy));
+            ((Shell)MainPage).GoToAsync(nameof(Policy));
         }
     }
 }
