@@ -43,6 +43,8 @@ public partial class AppShell : Shell
 
             // The handler is registered only when IsSetupNeeded is true, so tapped notifications
             // are not routed to a tab when the early return above is taken.
+            // 置き換えられた前のShellが通知を先に受けて消さないように、受け手はこのShellだけにする
+            WeakReferenceMessenger.Default.Reset();
             WeakReferenceMessenger.Default.Register<PushNotificationReceived>(this, (r, m) =>
             {
                 プッシュ通知タップで画面遷移();

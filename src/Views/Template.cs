@@ -37,7 +37,7 @@ namespace Mivinia.Views
 
 		protected void ContentPageAppearing( object? sender, System.EventArgs e )
 		{
-			PageInfo page = アプリ共有データ.GetWebViewPage( Shell.Current.CurrentItem.CurrentItem.CurrentItem.Title.ToString() );
+			PageInfo page = アプリ共有データ.GetWebViewPage( Shell.Current.CurrentItem.CurrentItem.CurrentItem.Title ?? "" );
 			if( !String.IsNullOrEmpty( page.Page ) ) {
 				アプリ共有データ.直前画面 = page.Page.Replace( ".htm", "" );
 				if( page.Type == "tab" ) {
