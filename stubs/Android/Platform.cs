@@ -54,10 +54,7 @@ namespace Microsoft.Maui
 namespace Microsoft.Maui.Controls.Platform.Compatibility
 {
 	/// <summary>Shell のハンドラ。描画はせず、Shell にハンドラがある状態（アラートに要る）を作るだけ</summary>
-	public class ShellRenderer() : ViewHandler<IView, object>( new PropertyMapper<IView, IViewHandler>() )
-	{
-		protected override object CreatePlatformView() => new();
-	}
+	public class ShellRenderer : Android.App.端末.描かないハンドラ { }
 }
 
 namespace Android.App
@@ -98,7 +95,7 @@ namespace Android.App
 			見せた例外.Add( e );
 			if( e.GetType().Name == "NotImplementedInReferenceAssemblyException" && e.StackTrace?.Contains( "Permissions" ) == true )
 				Console.WriteLine( "[許可] この端末はカメラなどの許可の問い合わせに答えられない（Permissions にスタンドインの口がない）" );
-			else Console.WriteLine( $"[例外] {e.GetType().Name}: {e.Message}" + ( Environment.GetEnvironmentVariable( "STACK" ) != null ? e.ToString() : "" ) );
+			else Console.WriteLine( $"[例外] {e.GetType().Name}: {e.Message}" );
 		}
 
 		/// <summary>UI スレッドで実行して終わるまで待つ。投げた例外は画面に出る</summary>
@@ -184,9 +181,8 @@ namespace Android.App
 		{
 			if( window.Page is not Shell shell ) return;
 			if( shell.Handler == null ) {
-				var ハンドラ = window.Handler!.MauiContext!.Handlers.GetHandler( typeof( Shell ) );
-				ハンドラ.SetMauiContext( window.Handler.MauiContext );
-				shell.Handler = (IViewHandler)ハンドラ;
+				var 文脈 = window.Handler!.MauiContext!;
+				ハンドラを付ける( shell, 文脈.Handlers.GetHandler( typeof( Shell ) )!, 文脈 );
 				// MAUI は今の ShellContent のページができるまで Navigated を出さないので、状態が変わったら実体化する
 				shell.PropertyChanged += ( s, e ) => { if( e.PropertyName == nameof( Shell.CurrentState ) ) 今のページを実体化する( shell ); };
 			}
@@ -202,12 +198,22 @@ namespace Android.App
 		/// <summary>電話のレンダラーのように、ページとその WebView にハンドラを付ける（WebView のプラットフォームビューは Android.Webkit.WebView）</summary>
 		private static Page ハンドラを付ける( Page page, IMauiContext 文脈 )
 		{
-			foreach( var ( 要素, ハンドラ ) in page.GetVisualTreeDescendants().OfType<WebView>().Select( w => ( (Element)w, (IElementHandler)new WebViewのハンドラ() ) )
-				.Prepend( ( page, new Microsoft.Maui.Controls.Platform.Compatibility.ShellRenderer() ) ).Where( x => x.Item1.Handler == null ) ) {
-				ハンドラ.SetMauiContext( 文脈 );
-				要素.Handler = ハンドラ;
-			}
+			ハンドラを付ける( page, new 描かないハンドラ(), 文脈 );
+			foreach( var webView in page.GetVisualTreeDescendants().OfType<WebView>() ) ハンドラを付ける( webView, new WebViewのハンドラ(), 文脈 );
 			return page;
+		}
+
+		private static void ハンドラを付ける( Element 要素, IElementHandler ハンドラ, IMauiContext 文脈 )
+		{
+			if( 要素.Handler != null ) return;
+			ハンドラ.SetMauiContext( 文脈 );
+			要素.Handler = ハンドラ;
+		}
+
+		/// <summary>ページと Shell のハンドラ。描画はしないが、ハンドラがあることでアラートが出せる</summary>
+		public class 描かないハンドラ() : ViewHandler<IView, object>( new PropertyMapper<IView, IViewHandler>() )
+		{
+			protected override object CreatePlatformView() => new();
 		}
 
 		private sealed class ウィンドウのハンドラ() : ElementHandler<IWindow, object>( new PropertyMapper<IWindow, IElementHandler>() )

@@ -38,7 +38,7 @@ api.MapPost( "/CustomerRegistAPI.htm", ( HttpRequest req ) =>
 		var 店 = データ.Shops.FirstOrDefault( s => s.Codes.Contains( コード ) );
 		if( 店 is null ) return Results.Json( new { result = "ERROR", message = "このQRコードは登録に使えません。" } );
 		if( !使用済みコード.Add( コード ) ) return Results.Json( new { result = "ERROR", message = "このQRコードはすでに登録に使われています。" } );
-		var 新しい会員 = new 会員( 店, ( 次の番号++ ).ToString( "D8" ), Guid.NewGuid().ToString( "N" )[ ..12 ], form[ "DEVID" ].ToString() );
+		var 新しい会員 = new 会員( 店, ( 次の番号++ ).ToString( "D8" ), Guid.NewGuid().ToString( "N" )[ ..12 ] );
 		会員一覧[ ( 店.Company, 店.Store, 新しい会員.Cust ) ] = 新しい会員;
 		return Results.Json( new { result = "SUCCESS", company = 店.Company, store = 店.Store, cust = 新しい会員.Cust, pass = 新しい会員.Pass } );
 	}
@@ -84,11 +84,10 @@ record 項目( string Title, string Icon, string File, bool IsShowBrightButton )
 record 店舗( string Company, string Store, string Name, string[] Codes, 項目[] Tab, 項目[] Menu );
 record データ( アプリ[] Apps, 店舗[] Shops );
 
-class 会員( 店舗 shop, string cust, string pass, string deviceId )
+class 会員( 店舗 shop, string cust, string pass )
 {
 	public 店舗 Shop { get; } = shop;
 	public string Cust { get; } = cust;
 	public string Pass { get; } = pass;
-	public string DeviceId { get; } = deviceId;
 	public string? PushId { get; set; }
 }
