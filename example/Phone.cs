@@ -50,14 +50,15 @@ public static class Phone
 		if( タブ.Count > 0 && ( page == null || Shell.GetTabBarIsVisible( page ) ) ) 書く.Append( "  タブ: " + string.Join( " | ", タブ.Select( t => t == shell.CurrentItem?.CurrentItem ? $"*{t.Title}*" : t.Title ) ) + "\n" );
 		var メニュー = メニュー一覧( shell );
 		if( メニュー.Count > 0 ) 書く.Append( "  メニュー: " + string.Join( " | ", メニュー.Select( m => m.Title ) ) + "\n" );
-		if( 端末.表示中のアラート is { } a ) 書く.Append( $"  アラート: {a.Title} {a.Message?.ReplaceLineEndings( " " )} " + string.Concat( new[] { a.Accept, a.Cancel }.OfType<string>().Select( b => $"[{b}]" ) ) + "\n" );
+		if( 端末.表示中のアラート is { } a ) 書く.Append( $"  アラート: {端末.アラートの文字( a )}\n" );
 		return 書く.ToString().TrimEnd();
 	} );
 
 	/// <summary>1行の操作をして、UI が落ち着くまで待つ</summary>
 	public static void 操作( string 行 )
 	{
-		var ( 動作, 対象 ) = ( 行.Split( ' ', 2 )[ 0 ], 行.Split( ' ', 2 ).ElementAtOrDefault( 1 ) ?? "" );
+		var 語 = 行.Split( ' ', 2 );
+		var ( 動作, 対象 ) = ( 語[ 0 ], 語.ElementAtOrDefault( 1 ) ?? "" );
 		var 結果 = 動作 switch {
 			"tap" => UIで( () => タップ( 対象 ) ),
 			"scan" => UIで( () => 読み取り( 対象 ) ),

@@ -142,9 +142,13 @@ namespace Android.App
 		{
 			表示中のアラート = アラート;
 			アラートの答え = new();
-			Console.WriteLine( $"[アラート] {アラート.Title} {アラート.Message?.ReplaceLineEndings( " " )} " + string.Concat( new[] { アラート.Accept, アラート.Cancel }.OfType<string>().Select( b => $"[{b}]" ) ) );
+			Console.WriteLine( $"[アラート] {アラートの文字( アラート )}" );
 			return アラートの答え.Task;
 		}
+
+		/// <summary>アラートの題、本文、ボタン（[OK][キャンセル]）を1行で</summary>
+		public static string アラートの文字( AlertArguments アラート ) =>
+			$"{アラート.Title} {アラート.Message?.ReplaceLineEndings( " " )} " + string.Concat( new[] { アラート.Accept, アラート.Cancel }.OfType<string>().Select( b => $"[{b}]" ) );
 
 		internal static void Essentialsを用意する( Assembly アプリ )
 		{
