@@ -93,9 +93,8 @@ public partial class AppShell : Shell
     // プッシュ通知からのページ遷移
     private void プッシュ通知タップで画面遷移()
     {
-        // The indexer throws KeyNotFoundException if the stored content is null or not a
-        // PUSH_MAPPINGS key.
-        string destinationPage = 定数.PUSH_MAPPINGS[保存データ.プッシュ通知内容];
+        // 内容が空やPUSH_MAPPINGSにないときは空の名前になり、SetCurrentTabはタブを移さない
+        string destinationPage = 定数.PUSH_MAPPINGS.GetValueOrDefault(保存データ.プッシュ通知内容 ?? "", "");
 
         // プッシュ通知情報を削除
         保存データ.プッシュ通知内容 = null;

@@ -68,6 +68,9 @@ public class 会員の画面 : 端末テスト
 		登録する();
 		操作( "tap ログアウト", "answer OK", "answer OK", $"scan <SERVER>{URL}</SERVER>R0002" );
 		画面に出る( "タブ: *会員証*" );
+		端末.見せた例外.Clear();
+		操作( "push unknown" );
+		Assert.Empty( 端末.見せた例外 );
 		操作( "push coupon" );
 		画面に出る( "タブ: 会員証 | *クーポン* | お知らせ" );
 		Assert.Null( 保存データ.プッシュ通知内容 );
