@@ -9,7 +9,7 @@ namespace Mivinia
     {
         /// <summary>
         /// Picks the first page at launch: returns early when an account is stored, otherwise posts
-        /// once to the service and routes by the reply.
+        /// once to the service off the UI thread and routes by the reply.
         /// </summary>
         public App()
         {
@@ -25,23 +25,27 @@ namespace Mivinia
             }
 
             var httpPost = new  PostRequest();
-            var post = httpPost.HttpPostWithPackage(定数.サービスURL("https://service.example/asp/mivinia/QRcodeReader.htm"));
+            // 通信はUIスレッドの外で待ち、答えが来てから画面を選ぶ
+            Dispatcher.Dispatch(async () =>
+            {
+                var post = await Task.Run(() => httpPost.HttpPostWithPackage(定数.サービスURL("https://service.example/asp/mivinia/QRcodeReader.htm")));
             
-            // Only the exact reply "failed" routes to the error page; any other reply continues.
-            if (post == "failed")
-            {
-                ((Shell)MainPage).GoToAsync(nameof(ErrorPage));
-                return;
-            }
+                // Only the exact reply "failed" routes to the error page; any other reply continues.
+                if (post == "failed")
+                {
+                    await ((Shell)MainPage).GoToAsync(nameof(ErrorPage));
+                    return;
+                }
 
-            // Terms consent decides between the QR start page and the terms page.
-            if (保存データ.利用規約同意済み)
-            {
-                ((Shell)MainPage).GoToAsync(nameof(BeforeQrStart));
-                return;
-            }
+                // Terms consent decides between the QR start page and the terms page.
+                if (保存データ.利用規約同意済み)
+                {
+                    await ((Shell)MainPage).GoToAsync(nameof(BeforeQrStart));
+                    return;
+                }
 
-            ((Shell)MainPage).GoToAsync(nameof(Policy));
+                await ((Shell)MainPage).GoToAsync(nameof(Policy));
+            });
         }
     }
 }

@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using Android.App;
 using Android.Content.PM;
@@ -18,6 +20,14 @@ public class 起動と登録 : 端末テスト
 		Phone.起動();
 		画面に出る( "(ErrorPage)" );
 		Assert.Contains( "ただいまサーバーが混み合っております。", 画面 );
+		// 答えの来ない回線でも起動は待たされず、接続が切れてからエラーページに移る
+		var 答えない = new TcpListener( IPAddress.Loopback, 0 );
+		答えない.Start();
+		Environment.SetEnvironmentVariable( "MIVINIA_SERVICE_URL", $"http://127.0.0.1:{( (IPEndPoint)答えない.LocalEndpoint ).Port}/asp/mivinia/" );
+		var 起動 = Task.Run( Phone.起動 );
+		待つ( () => 起動.IsCompleted, "起動の終わり" );
+		答えない.Stop();
+		画面に出る( "(ErrorPage)" );
 	}
 
 	[Fact]
