@@ -36,8 +36,10 @@ public partial class QRreader : ContentPage
         _drawable.barcodeResults = e.BarcodeResults.ToHashSet();
         graphics.Invalidate();
 
-        if (e.BarcodeResults.Length > 0)
+        if (e.BarcodeResults.Length > 0 && cameraView.CameraEnabled)
         {
+            // ページを離れる前の次のフレームで再び遷移しないように、読み取ったらカメラを止める
+            cameraView.CameraEnabled = false;
             // Only the first result is stored and passed on when several codes are in frame.
             var text = e.BarcodeResults.First().DisplayValue;
             URLの保存(text);
@@ -45,8 +47,6 @@ public partial class QRreader : ContentPage
             {
                 { "qrData", text}
             };
-            // This fires once per detection event that has a code, so a code held in view can
-            // trigger navigation again before the page disappears.
             Shell.Current.GoToAsync(nameof(Standby), navigationParameter);
         }
     }
