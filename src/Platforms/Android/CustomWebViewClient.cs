@@ -51,6 +51,10 @@ namespace Mivinia.Platforms.Android
 				return;
 			}
 
+			if( !request.IsForMainFrame ) {
+				return;
+			}
+
 			base.OnReceivedHttpError( view, request, errorResponse );
 
 			await Shell.Current.GoToAsync( nameof( Views.ErrorPage ) );
