@@ -84,7 +84,7 @@ namespace Mivinia.Views
 				};
 				brightButton.Clicked += brightButtonClicked;
 
-				if( Content is Grid grid ) {
+				if( Content is Grid grid && !grid.Children.Any( child => child is ImageButton ) ) {
 					grid.Children.Add( brightButton );
 				}
 			}
