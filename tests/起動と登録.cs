@@ -46,7 +46,21 @@ public class 起動と登録 : 端末テスト
 		画面に出る( "[利用規約とアプリ利用規約に同意する]" );
 		操作( "tap 利用規約とアプリ利用規約に同意する" );
 		画面に出る( "(BeforeQrStart)" );
-		Assert.True( 保存データ.利用規約同意済み );
+		Assert.True( 保存データ.利用規約同意済み );		// 規約のページの答えが来ないあいだも UI は止まらずに規約の画面を出す
+		var 一度だけ答える = new TcpListener( IPAddress.Loopback, 0 );
+		一度だけ答える.Start();
+		_ = Task.Run( () => {
+			using var 接続 = 一度だけ答える.AcceptTcpClient();
+			接続.GetStream().Read( new byte[ 4096 ] );
+			接続.GetStream().Write( "HTTP/1.1 200 OK\r\nConnection: close\r\nContent-Length: 2\r\n\r\nok"u8 );
+		} );
+		Environment.SetEnvironmentVariable( "MIVINIA_SERVICE_URL", $"http://127.0.0.1:{( (IPEndPoint)一度だけ答える.LocalEndpoint ).Port}/asp/mivinia/" );
+		保存データ.利用規約同意済み = false;
+		var 時計 = System.Diagnostics.Stopwatch.StartNew();
+		Phone.起動();
+		画面に出る( "(Policy)" );
+		Assert.True( 時計.Elapsed < TimeSpan.FromSeconds( 10 ) );
+		一度だけ答える.Stop();
 	}
 
 	[Fact]

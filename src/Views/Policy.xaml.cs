@@ -10,10 +10,10 @@ public partial class Policy : ContentPage
 		InitializeComponent();
     }
 
-    private void PolicyLoaded(object sender, EventArgs e)
+    private async void PolicyLoaded(object sender, EventArgs e)
     {
         PostRequest HttpReq = new PostRequest();
-        string html = HttpReq.HttpPostWithPackage(定数.サービスURL("https://app-host.example/asp/mivinia/PolicyFirstPage.htm"));
+        string html = await Task.Run(() => HttpReq.HttpPostWithPackage(定数.サービスURL("https://app-host.example/asp/mivinia/PolicyFirstPage.htm")));
         PolicyWebView.Source = new HtmlWebViewSource() { Html = html };
 
         if (html.Contains("is個別利用規約:1"))
@@ -23,7 +23,7 @@ public partial class Policy : ContentPage
 
         var timer = new System.Timers.Timer(1000);
         timer.Elapsed += OnTimedEvent;
-        // Fires once, 1000 ms after loading; Elapsed runs off the UI thread, so the button is
+        // Fires once, 1000 ms after the terms arrive; Elapsed runs off the UI thread, so the button is
         // shown through the dispatcher.
         timer.AutoReset = false;
         timer.Enabled = true;
