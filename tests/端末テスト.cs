@@ -48,6 +48,15 @@ public abstract class 端末テスト : IDisposable
 		foreach( var l in 行 ) Phone.操作( l );
 	}
 
+	/// <summary>何も答えない口を loopback に開き、アプリの会員サービスのアドレスをそこに向ける</summary>
+	protected static TcpListener サービスの代わりに聞く()
+	{
+		var 受け口 = new TcpListener( IPAddress.Loopback, 0 );
+		受け口.Start();
+		Environment.SetEnvironmentVariable( "MIVINIA_SERVICE_URL", $"http://127.0.0.1:{( (IPEndPoint)受け口.LocalEndpoint ).Port}/asp/mivinia/" );
+		return 受け口;
+	}
+
 	/// <summary>条件が成り立つまで待つ（10秒まで）</summary>
 	protected static void 待つ( Func<bool> 条件, string? 何を = null )
 	{

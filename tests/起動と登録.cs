@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using Android.App;
 using Android.Content.PM;
@@ -21,9 +19,7 @@ public class 起動と登録 : 端末テスト
 		画面に出る( "(ErrorPage)" );
 		Assert.Contains( "ただいまサーバーが混み合っております。", 画面 );
 		// 答えの来ない回線でも起動は待たされず、接続が切れてからエラーページに移る
-		var 答えない = new TcpListener( IPAddress.Loopback, 0 );
-		答えない.Start();
-		Environment.SetEnvironmentVariable( "MIVINIA_SERVICE_URL", $"http://127.0.0.1:{( (IPEndPoint)答えない.LocalEndpoint ).Port}/asp/mivinia/" );
+		var 答えない = サービスの代わりに聞く();
 		var 起動 = Task.Run( Phone.起動 );
 		待つ( () => 起動.IsCompleted, "起動の終わり" );
 		答えない.Stop();
@@ -46,15 +42,14 @@ public class 起動と登録 : 端末テスト
 		画面に出る( "[利用規約とアプリ利用規約に同意する]" );
 		操作( "tap 利用規約とアプリ利用規約に同意する" );
 		画面に出る( "(BeforeQrStart)" );
-		Assert.True( 保存データ.利用規約同意済み );		// 規約のページの答えが来ないあいだも UI は止まらずに規約の画面を出す
-		var 一度だけ答える = new TcpListener( IPAddress.Loopback, 0 );
-		一度だけ答える.Start();
+		Assert.True( 保存データ.利用規約同意済み );
+		// 規約のページの答えが来ないあいだも UI は止まらずに規約の画面を出す
+		var 一度だけ答える = サービスの代わりに聞く();
 		_ = Task.Run( () => {
 			using var 接続 = 一度だけ答える.AcceptTcpClient();
 			接続.GetStream().Read( new byte[ 4096 ] );
 			接続.GetStream().Write( "HTTP/1.1 200 OK\r\nConnection: close\r\nContent-Length: 2\r\n\r\nok"u8 );
 		} );
-		Environment.SetEnvironmentVariable( "MIVINIA_SERVICE_URL", $"http://127.0.0.1:{( (IPEndPoint)一度だけ答える.LocalEndpoint ).Port}/asp/mivinia/" );
 		保存データ.利用規約同意済み = false;
 		var 時計 = System.Diagnostics.Stopwatch.StartNew();
 		Phone.起動();
