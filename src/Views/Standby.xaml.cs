@@ -20,7 +20,7 @@ public partial class Standby : ContentPage
 		InitializeComponent();
 	}
 
-    async void StanbyNavigatedTo(object sender, NavigatedToEventArgs e)
+    async void StandbyNavigatedTo(object sender, NavigatedToEventArgs e)
     {
         var postRequest = new PostRequest();
 
