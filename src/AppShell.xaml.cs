@@ -31,8 +31,7 @@ public partial class AppShell : Shell
             // XAMLとして書くとアプリ起動時に先頭タブが暗転する。おそらくOnAppearingからOnNavigatedに同時に処理されている
         if (保存データ.Hasアカウント情報())
         {
-            PostRequest postRequest = new PostRequest();
-            postRequest.SendPushId();
+            new PostRequest().SendPushId();
 
             shellItemManager = new ShellItemManager(this);
 

@@ -57,8 +57,7 @@ namespace Mivinia
             // これは単にメッセージを送るだけでページ遷移はしない
             if (intent.Extras != null)
             {
-                var 項目名 = intent.Extras.KeySet();
-                foreach (var key in 項目名)
+                foreach (var key in intent.Extras.KeySet())
                 {
                     // Only the "action" extra is kept; other payload keys are ignored, and a later
                     // "action" overwrites an earlier stored value.

@@ -59,9 +59,7 @@ namespace Mivinia
                 {"PUSHTYPE", "0"},
             });
 
-            var url = 保存データ.URL + ("CustomerRegistAPI.htm");
-            var result = HttpPost(url, content);
-            return result;
+            return HttpPost(保存データ.URL + "CustomerRegistAPI.htm", content);
         }
 
         /// <summary>
@@ -119,20 +117,13 @@ namespace Mivinia
             });
 
             // レスポンスを受け取る
-            try
-            {
-                var response = HttpPost(url, content);
-                // 戻りをオブジェクトに変換
-                CustomerRegist? responseObj = JsonSerializer.Deserialize<CustomerRegist>(response); // JSON変換
+            var response = HttpPost(url, content);
+            // 戻りをオブジェクトに変換
+            CustomerRegist? responseObj = JsonSerializer.Deserialize<CustomerRegist>(response); // JSON変換
 
-                if (responseObj.result != "SUCCESS")
-                {
-                    throw new Exception();
-                }
-            }
-            catch (Exception)
+            if (responseObj.result != "SUCCESS")
             {
-                throw;
+                throw new Exception();
             }
         }
 

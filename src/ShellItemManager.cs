@@ -33,7 +33,6 @@ namespace Mivinia
         public ShellItemManager(Page page, string title)
         {
             this.page = page;
-            IsSetupNeeded = true;
             CreateTitleViewGrid(title, false);
         }
 
@@ -46,10 +45,7 @@ namespace Mivinia
             {
                 // 会員証ページのみ表示（クローズボタンは非表示）
                 IsSetupNeeded = false;
-                string TabItemTitle = "会員証";
-                string icon = "";
-                string file = "CustomerId.htm".Replace(".htm","");
-                AddItemToTabBar(TabItemTitle, icon, file, true);
+                AddItemToTabBar("会員証", "", "CustomerId", true);
             }
             else
             {
@@ -185,7 +181,6 @@ namespace Mivinia
             if(!confirm) return;
 
             var url = 保存データ.URL + file + ".htm";
-            PostRequest postRequest = new();
             var response = await Task.Run(() => postRequest.HttpPostWithAccount(url));
 
             if (response == "failed")
@@ -196,8 +191,7 @@ namespace Mivinia
 
             try
             {
-                var json = response;
-                var regist = JsonSerializer.Deserialize<CustomerRegist>(json);
+                var regist = JsonSerializer.Deserialize<CustomerRegist>(response);
                 switch (regist.result)
                 {
                     case "ERROR":

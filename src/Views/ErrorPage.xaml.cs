@@ -41,9 +41,7 @@ public partial class ErrorPage : ContentPage
         loadingBackground.Opacity = 0.4;
         loading.IsRunning = true;
 
-        var app = Application.Current as App;
-        AppShell rooting = await Task.Run(() => new AppShell());
-        app!.MainPage = rooting;
+        Application.Current!.MainPage = await Task.Run(() => new AppShell());
     }
 
     private bool インターネット接続確認()

@@ -19,7 +19,7 @@ public partial class QRreader : ContentPage
     {
         InitializeComponent();
 
-        var t = new ShellItemManager(this, "QRコード読み取り");
+        new ShellItemManager(this, "QRコード読み取り");
         graphics.Drawable = _drawable;
     }
     protected override void OnDisappearing()

@@ -55,9 +55,7 @@ public partial class Standby : ContentPage
 
     async void 登録結果に応じて画面遷移(CustomerRegist registResults)
     {
-        string resultCase = registResults.result;
-
-        switch (resultCase)
+        switch (registResults.result)
         {
             case "ERROR":
                 // With no message from the server, no alert is shown, but it still returns to
@@ -77,18 +75,11 @@ public partial class Standby : ContentPage
                 保存データ.パスワード = registResults.pass;
 
                 //端末IDを送信
-                var postRequest = new PostRequest();
-                postRequest.SendPushId();
-
-                App app = Application.Current as App;
-
-                var home = await Task.Run(() => {
-                    return new AppShell();
-                });
+                new PostRequest().SendPushId();
 
                 // Replacing MainPage swaps out the current Shell, so back navigation cannot return
                 // to this page.
-                app.MainPage = home;
+                Application.Current.MainPage = await Task.Run(() => new AppShell());
 
                 break;
 
