@@ -27,7 +27,7 @@ namespace Mivinia
 			try
 			{
 				var response = client.PostAsync(url, content).Result;
-				if (response.IsSuccessStatusCode == false) { return "failed"; }
+				if (!response.IsSuccessStatusCode) { return "failed"; }
 				return response.Content.ReadAsStringAsync().Result;
 			}
 			catch (Exception)

@@ -82,7 +82,7 @@ namespace Mivinia
             var basePrefix = System.IO.Path.TrimEndingDirectorySeparator(baseDir) + System.IO.Path.DirectorySeparatorChar;
             if (!path.StartsWith(basePrefix, StringComparison.Ordinal)) return null;
             if (File.Exists(path)) return path;
-            if (postRequest.SaveImageData(path, icon) == false) return null;
+            if (!postRequest.SaveImageData(path, icon)) return null;
             return path;
         }
 
@@ -252,7 +252,7 @@ namespace Mivinia
         /// <summary>
         /// TitleViewを作る
         /// </summary>
-        public void CreateTitleViewGrid(string title = "", bool ShowCloseButton = true)
+        public void CreateTitleViewGrid(string title = "", bool showCloseButton = true)
         {
             TitleLabel = new()
             {
@@ -272,7 +272,7 @@ namespace Mivinia
                 titleViewGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
                 titleViewGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = 52 });
 
-                if (ShowCloseButton)
+                if (showCloseButton)
                 {
                     // TitleViewの閉じるボタン作成
                     TitleCloseButton = new()

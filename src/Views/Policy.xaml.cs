@@ -12,8 +12,8 @@ public partial class Policy : ContentPage
 
     private async void PolicyLoaded(object sender, EventArgs e)
     {
-        PostRequest HttpReq = new PostRequest();
-        string html = await Task.Run(() => HttpReq.HttpPostWithPackage(定数.サービスURL("https://app-host.example/asp/mivinia/PolicyFirstPage.htm")));
+        PostRequest postRequest = new PostRequest();
+        string html = await Task.Run(() => postRequest.HttpPostWithPackage(定数.サービスURL("https://app-host.example/asp/mivinia/PolicyFirstPage.htm")));
         PolicyWebView.Source = new HtmlWebViewSource() { Html = html };
 
         if (html.Contains("is個別利用規約:1"))

@@ -63,10 +63,10 @@ public partial class QRreader : ContentPage
         // Only a text with an http… address inside SERVER tags followed by at least one more
         // character matches; anything else leaves the URL null, so a stale address from an earlier
         // scan never survives.
-        var matches = Regex.Match(txt, @"<SERVER>(http.+)</SERVER>.+");
-        if (matches.Success == true)
+        var match = Regex.Match(txt, @"<SERVER>(http.+)</SERVER>.+");
+        if (match.Success)
         {
-            保存データ.URL = matches.Groups[1].Value;
+            保存データ.URL = match.Groups[1].Value;
         }
     }
 
