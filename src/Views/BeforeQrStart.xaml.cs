@@ -1,5 +1,3 @@
-using BarcodeScanning;
-
 namespace Mivinia.Views;
 
 public partial class BeforeQrStart : ContentPage

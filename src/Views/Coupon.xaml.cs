@@ -1,8 +1,3 @@
-using Mivinia.Platforms.Android;
-using Android.Content;
-using Mivinia.lib;
-using Plugin.Maui.ScreenBrightness;
-
 namespace Mivinia.Views;
 
 public partial class Coupon : BasePage

@@ -1,5 +1,4 @@
 using Mivinia.lib;
-using Plugin.Maui.ScreenBrightness;
 
 namespace Mivinia.Views;
 

@@ -1,14 +1,7 @@
 using BarcodeScanning;
 using Mivinia.lib;
 using System.Linq;
-using Microsoft.Maui.Controls.Shapes;
-using Microsoft.Maui.Controls.Xaml;
-using Shape = Microsoft.Maui.Controls.Shapes.Shape;
-using Microsoft.Maui.Graphics.Platform;
-using Color = Microsoft.Maui.Graphics.Color;
-using System.Reflection.Metadata;
 using System.Text.RegularExpressions;
-using Microsoft.Maui.Controls.Internals;
 
 namespace Mivinia.Views;
 
